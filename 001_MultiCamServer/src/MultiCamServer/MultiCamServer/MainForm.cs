@@ -560,7 +560,7 @@ namespace MultiCamServer {
 
         public void PrintError(string m, params object[] args) {
             lock (this) {
-                MessageEventArgs e = new MessageEventArgs(string.Format(m, args), States.Error);
+                MessageEventArgs e = new MessageEventArgs(string.Format(m, args), States.ERROR);
                 if (messageHandler != null) messageHandler(this, e);
             }
         }
@@ -572,7 +572,7 @@ namespace MultiCamServer {
         }
         public void PrintDebug(string m, params object[] args) {
             lock (this) {
-                MessageEventArgs e = new MessageEventArgs(string.Format(m, args), States.Debug);
+                MessageEventArgs e = new MessageEventArgs(string.Format(m, args), States.DEBUG);
                 if (messageHandler != null) messageHandler(this, e);
             }
         }
@@ -654,9 +654,11 @@ namespace MultiCamServer {
         }
 
         private void trackBarCapture_ValueChanged(object sender, EventArgs e) {
+            trackBarCapture_Scroll(sender, e);
         }
 
         private void comboBoxCaptureHeader_SelectedIndexChanged(object sender, EventArgs e) {
+            trackBarCapture_Scroll(sender, e);
         }
 
         private void trackBarCapture_Scroll(object sender, EventArgs e) {

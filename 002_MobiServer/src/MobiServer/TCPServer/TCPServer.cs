@@ -814,8 +814,7 @@ namespace MobiServer
 			// 
 			// TCPServer
 			// 
-			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
 			this.Controls.Add(this.groupBoxServer);
 			this.Name = "TCPServer";
 			this.Size = new System.Drawing.Size(330, 148);

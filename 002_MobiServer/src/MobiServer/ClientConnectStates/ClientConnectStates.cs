@@ -1,0 +1,10 @@
+using System;
+
+namespace MobiServer {
+	//クライアントの接続状態
+	public enum ClientConnectStates {
+		None ,
+		Connect ,
+		Disconnect
+	}
+}
