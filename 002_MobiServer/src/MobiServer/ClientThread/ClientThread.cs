@@ -54,14 +54,15 @@ namespace MobiServer
 				while(this.server.GetClient (this.clientID) != this && ! this.disposed) Thread.Sleep (1) ;
 				this.Notify (new ServerEventArgs (ClientConnectStates.Connect , this.clientID)) ;
 
-				byte[] received = new byte[0] ; //未処理のデータ
+				MemoryStream received = new MemoryStream () ; //未処理のデータ
 				byte[] buffer = new byte[BUFFER_SIZE] ;
 				bool binary = false ; //バイナリ受信中
+				int searched = 0 ; //バイナリの終わりを探し終えた位置
 				int size ;
 				while((size = this.stream.Read (buffer , 0 , buffer.Length)) > 0){
-					byte[] data = new byte[received.Length + size] ;
-					received.CopyTo (data , 0) ;
-					Array.Copy (buffer , 0 , data , received.Length , size) ;
+					received.Write (buffer , 0 , size) ;
+					byte[] data = received.GetBuffer () ;
+					int length = (int)received.Length ;
 
 					int start = 0 ;
 					while(true){
@@ -69,8 +70,11 @@ namespace MobiServer
 						byte[] binaryDelimiter = ENCODING.GetBytes (this.server.DELIMITER_BINARY) ;
 						if(binary){
 							//境界と境界の間が画像
-							int end = IndexOf (data , binaryDelimiter , start) ;
-							if(end < 0) break ;
+							int end = IndexOf (data , length , binaryDelimiter , Math.Max (start , searched)) ;
+							if(end < 0){
+								searched = length - binaryDelimiter.Length + 1 ;
+								break ;
+							}
 							byte[] bytes = new byte[end - start] ;
 							Array.Copy (data , start , bytes , 0 , bytes.Length) ;
 							this.Notify (new ServerEventArgs (bytes , this.clientID)) ;
@@ -78,8 +82,8 @@ namespace MobiServer
 							binary = false ;
 							continue ;
 						}
-						int lineEnd = IndexOf (data , lineDelimiter , start) ;
-						int binaryStart = this.server.checkBoxBinary.Checked ? IndexOf (data , binaryDelimiter , start) : -1 ;
+						int lineEnd = IndexOf (data , length , lineDelimiter , start) ;
+						int binaryStart = this.server.checkBoxBinary.Checked ? IndexOf (data , length , binaryDelimiter , start) : -1 ;
 						if(binaryStart >= 0 && (lineEnd < 0 || binaryStart < lineEnd)){
 							//バイナリへ移行
 							start = binaryStart + binaryDelimiter.Length ;
@@ -93,8 +97,12 @@ namespace MobiServer
 						}
 						else break ;
 					}
-					received = new byte[data.Length - start] ;
-					Array.Copy (data , start , received , 0 , received.Length) ;
+					//処理した分を捨てる
+					if(start > 0){
+						received = new MemoryStream () ;
+						received.Write (data , start , length - start) ;
+						searched -= start ;
+					}
 				}
 			}
 			catch{
@@ -106,10 +114,10 @@ namespace MobiServer
 			catch{}
 		}
 
-		//dataのstart以降でpatternが始まる位置
-		private static int IndexOf(byte[] data , byte[] pattern , int start){
+		//data[start , length) でpatternが始まる位置
+		private static int IndexOf(byte[] data , int length , byte[] pattern , int start){
 			if(pattern.Length == 0) return -1 ;
-			for(int i = start ; i <= data.Length - pattern.Length ; i++){
+			for(int i = start ; i <= length - pattern.Length ; i++){
 				int j = 0 ;
 				while(j < pattern.Length && data[i + j] == pattern[j]) j++ ;
 				if(j == pattern.Length) return i ;
