@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using MobiServer;
 using Xunit;
@@ -53,7 +54,10 @@ namespace MultiCamServer.Tests {
             byte[] boundary = Encoding.UTF8.GetBytes(server.DELIMITER_BINARY);
             byte[] picture = Encoding.UTF8.GetBytes("not,a\r\nline").Concat(Enumerable.Range(0, 10000).Select(i => (byte)i)).ToArray();
             using (TcpClient client = new TcpClient("127.0.0.1", port)) {
-                Send(client, boundary.Concat(picture).Concat(boundary).Concat(Encoding.UTF8.GetBytes("after,1\r\n")).ToArray());
+                // 終わりの境界は二回に分かれて届く
+                Send(client, boundary.Concat(picture).Concat(boundary.Take(5)).ToArray());
+                Thread.Sleep(200);
+                Send(client, boundary.Skip(5).Concat(Encoding.UTF8.GetBytes("after,1\r\n")).ToArray());
                 Until(() => Lines().Length == 1);
 
                 lock (events) Assert.Equal(picture, events.Single(e => e.Bytes != null).Bytes);
