@@ -52,9 +52,9 @@ namespace MultiCamServer.Tests {
             get { return Field<RichTextBox>(Field<Message>(form, "messageControl"), "richTextBoxMessage").Text; }
         }
 
-        // localhost の空きポートを選び，開始ボタンを押す
-        protected int StartServer(bool binary = false) {
-            int port = FreePort();
+        // localhost のポート（既定は空きポート）で開始ボタンを押す
+        protected int StartServer(bool binary = false, int port = 0) {
+            if (port == 0) port = FreePort();
             Field<NumericUpDown>(server, "numericUpDownPort").Value = port;
             Field<CheckBox>(server, "checkBoxLocalHost").Checked = true;
             Field<CheckBox>(server, "checkBoxBinary").Checked = binary;

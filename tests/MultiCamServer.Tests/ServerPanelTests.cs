@@ -54,9 +54,7 @@ namespace MultiCamServer.Tests {
             TcpListener holder = new TcpListener(IPAddress.Loopback, 0);
             holder.Start();
             try {
-                Field<NumericUpDown>(server, "numericUpDownPort").Value = ((IPEndPoint)holder.LocalEndpoint).Port;
-                Field<CheckBox>(server, "checkBoxLocalHost").Checked = true;
-                Field<Button>(server, "buttonServerStart").PerformClick();
+                StartServer(port: ((IPEndPoint)holder.LocalEndpoint).Port);
 
                 Assert.Contains("サーバーの開始に失敗しました", MessageText);
                 Assert.True(Field<Button>(server, "buttonServerStart").Enabled);

@@ -64,10 +64,10 @@ namespace MobiServer
 					byte[] data = received.GetBuffer () ;
 					int length = (int)received.Length ;
 
+					byte[] lineDelimiter = ENCODING.GetBytes (this.server.DELIMITER_LINE) ;
+					byte[] binaryDelimiter = ENCODING.GetBytes (this.server.DELIMITER_BINARY) ;
 					int start = 0 ;
 					while(true){
-						byte[] lineDelimiter = ENCODING.GetBytes (this.server.DELIMITER_LINE) ;
-						byte[] binaryDelimiter = ENCODING.GetBytes (this.server.DELIMITER_BINARY) ;
 						if(binary){
 							//境界と境界の間が画像
 							int end = IndexOf (data , length , binaryDelimiter , Math.Max (start , searched)) ;

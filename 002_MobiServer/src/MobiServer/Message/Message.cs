@@ -45,16 +45,15 @@ namespace MobiServer
 
 		//設定保存
 		public void SaveSetting(){
-			StreamWriter sw = null;
 			//カレントパス
 			string currentPath = Application.StartupPath + @"\"+ SETTING_FILE ;
 			try{
-				sw = new StreamWriter (currentPath, false);
-				sw.WriteLine ("{0}", this.checkBoxDebug.Checked);
-			}catch (Exception e){
+				using(StreamWriter sw = new StreamWriter (currentPath, false)){
+					sw.WriteLine ("{0}", this.checkBoxDebug.Checked);
+				}
+			}
+			catch(Exception e){
 				this.OnMessageEvent (this, new MessageEventArgs (e.Message, States.ERROR));
-			}finally{
-				if (sw != null) sw.Close ();
 			}
 		}
 
