@@ -59,5 +59,13 @@ namespace MultiCamServer.Tests {
             }
             foreach (TcpClient client in clients) client.Close();
         }
+
+        [Fact]
+        public void CaptureWithoutCamerasReportsErrorAndStaysEnabled() {
+            Button button = Field<Button>(form, "buttonCapture");
+            button.PerformClick();
+            Assert.True(button.Enabled);
+            Assert.Contains("カメラが接続されていません", MessageText);
+        }
     }
 }

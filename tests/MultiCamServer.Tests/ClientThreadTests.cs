@@ -102,6 +102,16 @@ namespace MultiCamServer.Tests {
         }
 
         [Fact]
+        public void ClientOverMaximumIsClosed() {
+            int port = StartServer();
+            TcpClient[] clients = Enumerable.Range(0, 11).Select(i => new TcpClient("127.0.0.1", port)).ToArray();
+            Until(() => Count(ClientConnectStates.Connect) == 10);
+            clients[10].ReceiveTimeout = 5000;
+            Assert.Equal(0, clients[10].GetStream().Read(new byte[1], 0, 1)); // 11台目は切られる
+            foreach (TcpClient client in clients) client.Close();
+        }
+
+        [Fact]
         public void StopClosesEveryClientAfterCameraRowReplaced() {
             int port = StartServer();
             Assert.Contains("Port:" + port, MessageText);

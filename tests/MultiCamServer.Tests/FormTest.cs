@@ -26,6 +26,7 @@ namespace MultiCamServer.Tests {
 
         protected void Open() {
             form = new MainForm();
+            Control.CheckForIllegalCrossThreadCalls = true; // UIスレッド外からの操作は例外にする
             form.Show();
             server = Field<TCPServer>(form, "serverControl");
         }

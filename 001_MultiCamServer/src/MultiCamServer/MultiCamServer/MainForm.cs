@@ -406,6 +406,10 @@ namespace MultiCamServer {
     
         }
         public void OnServerReadEvent(object sender, MobiServer.ServerEventArgs e) {
+            if (this.InvokeRequired) { // ソケットのスレッドから来たらUIスレッドで処理する
+                this.BeginInvoke(new MobiServer.ReadHandler(this.OnServerReadEvent), sender, e);
+                return;
+            }
             lock (this) {
                 try {
 
@@ -589,6 +593,10 @@ namespace MultiCamServer {
             StartCapture((int)this.numericUpDownCaptureDelay.Value);
         }
         private void StartCapture(int delay) {
+            if (listViewClient.Items.Count == 0) { // カメラが無いと進捗の最大値が-1になる
+                this.PrintError("カメラが接続されていません．");
+                return;
+            }
             this.buttonCapture.Enabled = false;
 
             DateTime dt = DateTime.Now.AddSeconds(delay);

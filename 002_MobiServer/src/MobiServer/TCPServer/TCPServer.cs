@@ -368,6 +368,10 @@ namespace MobiServer
 						//時間調整
 						System.Threading.Thread.Sleep(100) ;
 					}
+					else{
+						//最大数に達しているので切断
+						tcpClient.Close () ;
+					}
 				}
 			} 
 			catch (SocketException) 
