@@ -35,7 +35,7 @@ namespace MultiCamServer.Tests {
                 Send(client, "id,3\r\nmsg,a");
                 Until(() => Lines().Length == 1);
                 Send(client, "b,c\r\n");
-                Until(() => Lines().Length == 2);
+                Until(() => Lines().Length == 2 && Rows.Count == 1); // 行はUIスレッドで加わる
 
                 int cid = Lines()[0].ClientID;
                 Assert.Equal(new[] { "id", "3" }, Lines()[0].Args);
