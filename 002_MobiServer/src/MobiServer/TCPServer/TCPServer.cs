@@ -368,7 +368,8 @@ namespace MobiServer
 						//時間調整
 						System.Threading.Thread.Sleep(100) ;
 					}
-					else{
+					else
+					{
 						//最大数に達しているので切断
 						tcpClient.Close () ;
 					}
