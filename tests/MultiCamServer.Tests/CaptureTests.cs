@@ -48,7 +48,6 @@ namespace MultiCamServer.Tests {
             button.PerformClick();
             Assert.False(button.Enabled);
             Until(() => button.Enabled);
-            lock (form) { } // 保存が終わるまで
 
             AssertColor(colors[0], (Bitmap)Field<PictureBox>(form, "pictureBoxCapture").Image); // カメラ0を表示
             DateTime time = DateTime.Parse(Field<ComboBox>(form, "comboBoxCaptureHeader").SelectedItem.ToString());
