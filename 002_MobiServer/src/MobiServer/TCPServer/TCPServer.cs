@@ -342,12 +342,12 @@ namespace MobiServer
 					tcpClient.SendTimeout = SEND_TIMEOUT ;
 
 					//クライアント数が最大値に達したか？
-					if(clientHolder.Count < CLIENT_ID_MAX)
+					if(clientHolder.Count < CLIENT_CNT_MAX)
 					{
 						//クライアントID選出（使用中のIDでないか？）
 						while(this.clientHolder.Contains(clientID)){
 							//最大値を超えていないか？
-							if (clientID < CLIENT_CNT_MAX)
+							if (clientID < CLIENT_ID_MAX)
 								//additionの不可分化
 								System.Threading.Interlocked.Increment(ref clientID);
 							else
