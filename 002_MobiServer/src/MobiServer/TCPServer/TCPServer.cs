@@ -152,7 +152,8 @@ namespace MobiServer
 			}
 
 			//デリミター文字列を決定
-			DELIMITER_BINARY = Regex.Unescape(this.textBoxBinary.Text) ;		}
+			DELIMITER_BINARY = Regex.Unescape(this.textBoxBinary.Text) ;
+		}
 		//開始ボタン
 		private void buttonServerStart_Click(object sender, System.EventArgs e)
 		{
