@@ -414,8 +414,7 @@ namespace MultiCamServer {
                 try {
 
                     if (e.Bytes != null) {
-                        Image img = ByteArrayToImage(e.Bytes);
-                        Bitmap bmp = (Bitmap)img;
+                        Bitmap bmp = (Bitmap)ByteArrayToImage(e.Bytes);
                         int id = 0;                    
                         foreach (ListViewItem lv in listViewClient.Items) {
                             if (lv.SubItems[0].Text == e.ClientID.ToString()) {
